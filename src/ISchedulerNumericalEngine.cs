@@ -10,14 +10,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
     /// The Scheduler calculation engine API used by the application: licence setup, feedback wiring
     /// and shutdown notice.
     /// </summary>
-    public interface ISchedulerNumericalEngine
+    public partial interface ISchedulerNumericalEngine
     {
-        /// <summary>
-        /// Takes the Scheduler licence; the water model licence is set separately below.
-        /// </summary>
-        void SetSchedulerLicensingInfo(License license);
-        void SetWaterLicensingInfo(License license);
-
         /// <summary>
         /// Set the interface through which the engine can provide feedback
         /// about calculation progress or requests additional information.

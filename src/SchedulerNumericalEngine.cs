@@ -17,7 +17,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
     /// creates a concrete implementation of the Scheduler numerical engine and provides a
     /// reference to that engine using this interface. 
     /// </summary>
-    public interface ISchedulerNumericalEngine : INumericalEngine
+    public partial interface ISchedulerNumericalEngine : INumericalEngine
     {
         /// <summary>
         /// Indicates if the current optimization can be resumed to achieve an improved result.
@@ -114,7 +114,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
 
         /// <summary>
         /// Any use of the pressure engine clears the resumable run. After that, RunAbleToBeResumed
-        /// returns null. The adapter itself is kept, so CanResume may still report true.
+        /// returns null. The adapter itself is kept, but CanResume reports false from then on.
         /// </summary>
         public void OnPressureEngineUse()
         {
@@ -204,8 +204,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
         {
             get
             {
-                // False until a run has created an adapter. After that, the adapter decides.
-                return this.SchedulerEngineAdapter != null && this.SchedulerEngineAdapter.CanResume;
+                // False until a run has created an adapter and while no run is resumable. After
+                // that, the adapter decides.
+                return this.SchedulerEngineAdapter != null && RunAbleToBeResumed != null && this.SchedulerEngineAdapter.CanResume;
             }
         }
 
@@ -383,8 +384,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
         /// </summary>
         private void ResumeSchedulerRun()
         {
-            // Returns without raising any events when no adapter exists.
-            if (this.SchedulerEngineAdapter == null)
+            // Returns without raising any events when no run can be resumed.
+            if (!CanResume)
             {
                 return;
             }
@@ -400,8 +401,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
                 engineInput = new GenericNumericalEngineInput(DomainDataSet);
                 engineInput.SetErrorSource("SchedulerEngineCalcError");
 
-                // This assumes RunAbleToBeResumed is set. After OnPressureEngineUse or a dispose,
-                // it is null while the adapter can still exist.
                 int schedulerStudyId = (int)engineInput.GetSupportElementValue("SchedulerRun", "SchedulerRun_ParentStudyID", RunAbleToBeResumed.Id);
 
                 // Validate the scenario to engine configuration
