@@ -118,7 +118,7 @@ namespace Syrofen.Domain
         }
     }
 
-    public class ModelingElement : IModelingElement
+    internal class ModelingElement : IModelingElement
     {
         public ModelingElement(int id)
         {

@@ -20,7 +20,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
 
     public static class SchedulerResultsFileWriter
     {
-        public const int MagicNumber = 47234787;
+        private const int MagicNumber = 47234787;
 
         /// <summary>Header, the solutions in rank order, footer.</summary>
         public static void Write(string fileName, SchedulerProblemDefinition definition, IList<SchedulerSolution> solutions)
