@@ -150,7 +150,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
         private SchedulerSolution Evaluate(double[][] values)
         {
             List<SchedulerDecision>[] groups = DecisionGroups();
-            List<SchedulerDecision> decisions = DecisionsInFileOrder();
+            List<SchedulerDecision> decisions = groups.SelectMany(group => group).ToList();
             int stationCount = groups[0].Count + groups[1].Count;
             double[] controlTimes = ControlTimes();
             int m = controlTimes.Length;
@@ -331,14 +331,15 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine
         private static double WritePenaltyAndSeries(BinaryWriter writer, double[] times, double[] actualValues, double minimum, double maximum)
         {
             double[] violations = actualValues.Select(value => Math.Max(minimum - value, 0) + Math.Max(value - maximum, 0)).ToArray();
-            writer.Write(PenaltyPerViolation * violations.Sum());
+            double totalViolation = violations.Sum();
+            writer.Write(PenaltyPerViolation * totalViolation);
             for (int k = 0; k < times.Length; k++)
             {
                 writer.Write(times[k]);
                 writer.Write(actualValues[k]);
                 writer.Write(violations[k]);
             }
-            return violations.Sum();
+            return totalViolation;
         }
     }
 }
