@@ -359,11 +359,10 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
                     UserWarningCallback,
                     outputFileName, schedulerRun.Id, scenarioId);
             }
-            catch(Exception exception)
+            catch(Exception)
             {
                 DisposeSchedulerEngine();
-                base.OnCalculationFinished(EventArgs.Empty);
-                throw exception;
+                throw;
             }
 
             // This is outside the try block, so failures during the optimization are not disposed

@@ -183,7 +183,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
 		override public string[] ResultPathAndFileNamesFor( string databasePathAndFileName )
 		{
 			HmIDCollection runIDs = ResultConnectionIDs();
-			string[] pathAndFileNames = new string[ runIDs.Count ];
+			string[] pathAndFileNames = new string[ 0 ];
 			for ( int i = 0; i < runIDs.Count; i++ )
 			{
 				int designerRunID = runIDs[ i ];
@@ -271,8 +271,8 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
 		#region PrivateMethods
 
 		/// <summary>
-		/// With withWildCard set, the run ID is replaced by "*", so the pattern matches the results
-		/// of every run in the data set.
+		/// With withWildCard set, "*" follows the extension, so the pattern matches every results
+		/// file of that run.
 		/// </summary>
 		private static string OutputFileName( IDomainDataSet domainDataSet, int schedulerRunID, bool withWildCard )
 		{
@@ -286,8 +286,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
 			databasePathAndFileName = GetDatabasePathWithNoExtension( databasePathAndFileName, connType );
 			if ( withWildCard )
 			{
-				// Argument {2}, the run ID, is deliberately not used in the wildcard format.
-				return String.Format( CultureInfo.InvariantCulture, "{0}_{1}_*.{3}",
+				return String.Format( CultureInfo.InvariantCulture, "{0}_{1}_{2}.{3}*",
 					databasePathAndFileName, domainDataSetID, designerRunID, extension );
 			}
 			else

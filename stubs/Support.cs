@@ -18,8 +18,8 @@ namespace Syrofen.Support.Library
 {
     public static class ArrayLibrary
     {
-        /// <summary>The elements of both arrays that are not null, each once.</summary>
-        public static T[] Combine<T>(T[] first, T[] second) => first.Concat(second).Where(item => item != null).Distinct().ToArray();
+        /// <summary>The elements of the first array followed by those of the second.</summary>
+        public static T[] Combine<T>(T[] first, T[] second) => first.Concat(second).ToArray();
     }
 }
 
