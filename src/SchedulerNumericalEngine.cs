@@ -240,7 +240,6 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
             // is paired with the finished event in the outer finally block.
             base.OnCalculationStarted(EventArgs.Empty);
 
-            IScenarioManager scenarioManager = DomainDataSet.ScenarioManager;
             INumericalEngineInput engineInput = null;
             ArrayList allExceptionNotifies = new ArrayList();
             try

@@ -17,14 +17,9 @@ namespace Syrofen.Domain
     public interface IDomainDataSet
     {
         int Id { get; }
-        IScenarioManager ScenarioManager { get; }
         DomainDataSetManager DomainDataSetManager { get; }
         IModelingElementManager SupportElementManager(string elementTypeName);
         DomainDataSetType DomainDataSetType();
-    }
-
-    public interface IScenarioManager
-    {
     }
 
     /// <summary>
@@ -53,8 +48,6 @@ namespace Syrofen.Domain
         }
 
         public int Id { get; }
-
-        public IScenarioManager ScenarioManager => (IScenarioManager)SupportElementManager(ModelingElementType.Scenario.ToString());
 
         public DomainDataSetManager DomainDataSetManager { get; }
 
@@ -93,7 +86,7 @@ namespace Syrofen.Domain
     }
 
     /// <summary>The elements of one type, in id order.</summary>
-    public class ModelingElementManager : IModelingElementManager, IScenarioManager
+    public class ModelingElementManager : IModelingElementManager
     {
         private readonly SortedDictionary<int, ModelingElement> m_elements = new SortedDictionary<int, ModelingElement>();
 
