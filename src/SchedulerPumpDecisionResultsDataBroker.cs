@@ -116,9 +116,9 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
                 DataRow row = dataTable.NewRow();
                 row[PumpID] = decisionSection.PumpID;
                 row[PumpLabel] = decisionSection.ElementLabel;
-                // 0 marks fixed speed and 1 marks variable speed. Readers of this table depend on
-                // these values.
-                row[PumpDecisionType] = 0;  // for Fixed
+                // Pump decisions use the same fixed and variable speed types as pump station
+                // decisions. Readers of this table depend on these values.
+                row[PumpDecisionType] = (int)FixedSpeedPumpGroupDecisionSetting.FixedSpeedPump;
                 row[NumberOfControlTimes] = decisionSection.NumberOfDecisions;
 
                 dataTable.Rows.Add(row);
@@ -130,7 +130,7 @@ namespace Syrofen.Water.Darwin.Scheduler.Engine.Domain
                 DataRow row = dataTable.NewRow();
                 row[PumpID] = decisionSection.PumpID;
                 row[PumpLabel] = decisionSection.ElementLabel;
-                row[PumpDecisionType] = 1;  // for Variable
+                row[PumpDecisionType] = (int)FixedSpeedPumpGroupDecisionSetting.VariableSpeedPump;
                 row[NumberOfControlTimes] = decisionSection.NumberOfDecisions;
 
                 dataTable.Rows.Add(row);
